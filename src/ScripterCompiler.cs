@@ -55,8 +55,8 @@ namespace VVVV.Nodes.Scripter
             FCompilerParams.GenerateInMemory = true;
             FCompilerParams.ReferencedAssemblies.Add("System.Drawing.dll");
             FCompilerParams.ReferencedAssemblies.Add("System.Core.dll");
-            FCompilerParams.ReferencedAssemblies.Add("System.XML.dll");
-            FCompilerParams.ReferencedAssemblies.Add("System.XML.Linq.dll");
+            FCompilerParams.ReferencedAssemblies.Add("System.Xml.dll");
+            FCompilerParams.ReferencedAssemblies.Add("System.Xml.Linq.dll");
             
             // Fallback CodeDOM compiler, pinned to the v4.0 toolchain.
             FCompiler = CodeDomProvider.CreateProvider("C#", new Dictionary<string, string>() { { "CompilerVersion", "v4.0" } });
