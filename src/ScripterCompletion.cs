@@ -29,6 +29,8 @@ namespace VVVV.Nodes.Scripter
         public ScripterCompletion(TextEditor editor)
         {
             FEditor = editor;
+            FEditor.TextArea.TextEntered += textEditor_TextArea_TextEntered;
+            FEditor.TextArea.TextEntering += textEditor_TextArea_TextEntering;
             
             resolver = new NRefactoryResolver(LanguageProperties.CSharp);
 

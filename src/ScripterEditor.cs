@@ -32,6 +32,7 @@ namespace VVVV.Nodes.Scripter
 		Dictionary<string, Tuple<TextAnchor, TextAnchor>> FSegments;
 		private Dictionary<string, RoutedCommand> FCommands;
 		private List<ErrorMarker> FErrorMarkers;
+		private ScripterCompletion FCompletion;
 
 		public TextEditor Editor
 		{
@@ -96,6 +97,7 @@ namespace VVVV.Nodes.Scripter
 			// Must run after the document is created and before HideSkeleton, because the
 			// read-only and hidden ranges are computed from the anchor offsets after this insert.
 			FEditor.Document.Insert(FSegments["classDef"].Item2.Offset, nodePath);
+			FCompletion = new ScripterCompletion(FEditor);
 			
 			//hide semi-readonlysegments
 			HideSkeleton();
