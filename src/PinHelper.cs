@@ -120,7 +120,7 @@ namespace VVVV.Nodes.Scripter
             }
             else
             {
-                attribute = new OutputAttribute(pinAttribute.Name + "Bin Size");
+                attribute = new OutputAttribute(pinAttribute.Name + " Bin Size");
                 dataType = typeof(IOutStream<int>);
             }
 
@@ -145,10 +145,9 @@ namespace VVVV.Nodes.Scripter
 
         public void SetOrder(int order)
         {
-            // For a bin-sized pin only the bin size pin is reordered, at order + 1.
-            if (!isBinSized)
-                container.GetPluginIO().Order = order;
-            else
+            // The data pin moves to order; for a bin-sized pin its bin size pin follows at order + 1.
+            container.GetPluginIO().Order = order;
+            if (isBinSized)
                 binContainer.GetPluginIO().Order = order + 1;
         }
         
