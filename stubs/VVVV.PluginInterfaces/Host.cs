@@ -124,7 +124,7 @@ namespace VVVV.PluginInterfaces.V2
             FCreateSlice = createSlice;
         }
 
-        public bool IsChanged { get; set; }
+        public bool IsChanged { get; private set; }
 
         public int SliceCount
         {
