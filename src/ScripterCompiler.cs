@@ -115,9 +115,13 @@ namespace VVVV.Nodes.Scripter
             // error detection
             if (FCompilerResults.Errors.HasErrors)
             {
-                // Builds a heading such as "2 compile errors on scripter X:", followed by one line
-                // for each error.
-                FErrorText = string.Format("{0} compile error{1} on scripter {2}:", FCompilerResults.Errors.Count, (FCompilerResults.Errors.Count > 1) ? "s" : "", FNodePath);
+                // Builds a heading such as "2 compile errors on scripter X:", counting errors but
+                // not warnings, followed by one line for each error and warning.
+                int errorCount = 0;
+                foreach (CompilerError compileError in FCompilerResults.Errors)
+                    if (!compileError.IsWarning)
+                        errorCount++;
+                FErrorText = string.Format("{0} compile error{1} on scripter {2}:", errorCount, (errorCount > 1) ? "s" : "", FNodePath);
                 FErrorText += Environment.NewLine;
                 foreach (CompilerError compileError in FCompilerResults.Errors)
                 {
@@ -132,7 +136,9 @@ namespace VVVV.Nodes.Scripter
                 // find method typed as expected
                 MethodInfo method = null;
                 // The first public static void method that reflection returns is taken; when
-                // several qualify, which one wins depends on reflection order.
+                // several qualify, which one wins depends on reflection order. With no class of
+                // that name there is no method either.
+                if (compiledAssembly != null)
                 foreach (var curMethod in compiledAssembly.GetMethods())
                 {
                     if (curMethod.IsPublic && curMethod.IsStatic && curMethod.ReturnType == typeof(void))

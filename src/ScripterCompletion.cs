@@ -40,10 +40,11 @@ namespace VVVV.Nodes.Scripter
             {
                 FParser = ICSharpCode.NRefactory.ParserFactory.CreateParser(
                     ICSharpCode.NRefactory.SupportedLanguage.CSharp, reader);
+                // Method bodies are skipped, so only declarations are parsed; the parser reads
+                // the reader here, so this stays inside the using block.
+                FParser.ParseMethodBodies = false;
+                FParser.Parse();
             }
-            // Method bodies are skipped, so only declarations are parsed.
-            FParser.ParseMethodBodies = false;
-            FParser.Parse();
         }
 
         void textEditor_TextArea_TextEntered(object sender, TextCompositionEventArgs e)

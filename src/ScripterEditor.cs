@@ -168,10 +168,10 @@ namespace VVVV.Nodes.Scripter
 			FCommands.Add(comment.Name, comment);
 			
 			FEditor.CommandBindings.Add(new CommandBinding(zoomReset, delegate{ FEditor.FontSize = defaultFontSize; }));
-			// Zoom steps change the font size by one point per press; reset returns to the size
-			// captured at construction.
+			// Zoom steps change the font size by one point per press, and zoom out stops before the
+			// size would reach zero; reset returns to the size captured at construction.
 			FEditor.CommandBindings.Add(new CommandBinding(zoomIn, delegate{ FEditor.FontSize++; }));
-			FEditor.CommandBindings.Add(new CommandBinding(zoomOut, delegate{ FEditor.FontSize--; }));
+			FEditor.CommandBindings.Add(new CommandBinding(zoomOut, delegate{ if (FEditor.FontSize > 1) FEditor.FontSize--; }));
 			FEditor.CommandBindings.Add(new CommandBinding(comment, commentHandler));
 
 			//save

@@ -68,6 +68,9 @@ namespace VVVV.Nodes.Scripter.Tests
         {
             Assert.False(FCompiler.Compile("public class C { public static int Evaluate() { return 1; } }", "C"));
             Assert.Equal("Compile error on node /1/2: not public static method found", FCompiler.ErrorText);
+
+            // Compiles, but the class asked for is not there.
+            Assert.False(FCompiler.Compile("public class C { public static void Evaluate() { } }", "D"));
         }
     }
 }

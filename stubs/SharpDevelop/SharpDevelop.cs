@@ -1,6 +1,6 @@
 // Plain stand-in for SharpDevelop's Dom and NRefactory 4 (not served here; a parser and resolver
-// that would outgrow their one caller, ScripterCompletion): the parser takes the text it is
-// created with and builds no syntax tree.
+// that would outgrow their one caller, ScripterCompletion): the parser reads its reader when
+// Parse is called and builds no syntax tree.
 using System.IO;
 
 namespace ICSharpCode.NRefactory
@@ -17,21 +17,21 @@ namespace ICSharpCode.NRefactory
     {
         private class Parser : IParser
         {
-            private string FText;
+            private TextReader FReader;
 
-            public Parser(string text)
+            public Parser(TextReader reader)
             {
-                FText = text;
+                FReader = reader;
             }
 
             public bool ParseMethodBodies { get; set; }
 
-            public void Parse() { }
+            public void Parse() { FReader.ReadToEnd(); }
         }
 
         public static IParser CreateParser(SupportedLanguage language, TextReader reader)
         {
-            return new Parser(reader.ReadToEnd());
+            return new Parser(reader);
         }
     }
 }
