@@ -131,15 +131,14 @@ namespace VVVV.Nodes.Scripter
             }
 
             // get the class object and find the method
-            Type compiledAssembly = FCompilerResults.CompiledAssembly.GetType(className);
-            {
-                // find method typed as expected
-                MethodInfo method = null;
-                // The first public static void method that reflection returns is taken; when
-                // several qualify, which one wins depends on reflection order. With no class of
-                // that name there is no method either.
-                if (compiledAssembly != null)
-                foreach (var curMethod in compiledAssembly.GetMethods())
+            Type compiledClass = FCompilerResults.CompiledAssembly.GetType(className);
+            // find method typed as expected
+            MethodInfo method = null;
+            // The first public static void method that reflection returns is taken; when
+            // several qualify, which one wins depends on reflection order. With no class of
+            // that name there is no method either.
+            if (compiledClass != null)
+                foreach (var curMethod in compiledClass.GetMethods())
                 {
                     if (curMethod.IsPublic && curMethod.IsStatic && curMethod.ReturnType == typeof(void))
                     {
@@ -147,18 +146,17 @@ namespace VVVV.Nodes.Scripter
                         break;
                     }
                 }
-                
-                if (method != null)
-                {
-                    FMethod = method;
-                    return true;
-                }
-                else
-                {
-                    // On this path FMethod keeps the method from any earlier successful compile.
-                    FErrorText = string.Format("Compile error on node {0}: not public static method found", FNodePath);
-                    return false;
-                }
+            
+            if (method != null)
+            {
+                FMethod = method;
+                return true;
+            }
+            else
+            {
+                // On this path FMethod keeps the method from any earlier successful compile.
+                FErrorText = string.Format("Compile error on node {0}: not public static method found", FNodePath);
+                return false;
             }
         }
     }
