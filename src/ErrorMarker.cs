@@ -10,21 +10,21 @@ namespace VVVV.Nodes.Scripter
     /// </summary>
     public class ErrorMarker : DocumentColorizingTransformer
     {
-        private TextAnchor sAnchor;
-        private TextAnchor eAnchor;
+        private TextAnchor startAnchor;
+        private TextAnchor endAnchor;
         private string message;
 
         public ErrorMarker(TextDocument document, int startOffset, int endOffset, string errorMessage)
         {
-            sAnchor = document.CreateAnchor(startOffset);
+            startAnchor = document.CreateAnchor(startOffset);
             // Both anchors survive deletion, so the marker stays usable after its text is removed.
-            sAnchor.SurviveDeletion = true;
+            startAnchor.SurviveDeletion = true;
             
-            eAnchor = document.CreateAnchor(endOffset);
+            endAnchor = document.CreateAnchor(endOffset);
             // The end anchor moves after text inserted at it, so typing at the end of the error
             // widens the marker.
-            eAnchor.MovementType = AnchorMovementType.AfterInsertion;
-            eAnchor.SurviveDeletion = true;
+            endAnchor.MovementType = AnchorMovementType.AfterInsertion;
+            endAnchor.SurviveDeletion = true;
 
             message = errorMessage;
         }
@@ -34,12 +34,12 @@ namespace VVVV.Nodes.Scripter
             // Empty lines are skipped, since there is nothing to colour.
             if (line.Length == 0) return;
             // Lines wholly outside the anchored range are left alone.
-            if (line.EndOffset < sAnchor.Offset || line.Offset > eAnchor.Offset) return;
+            if (line.EndOffset < startAnchor.Offset || line.Offset > endAnchor.Offset) return;
 
             // The range is clipped to this line: the later of the two starts and the earlier of
             // the two ends.
-            int start = (line.Offset > sAnchor.Offset) ? line.Offset : sAnchor.Offset;
-            int end = (eAnchor.Offset > line.EndOffset) ? line.EndOffset : eAnchor.Offset;
+            int start = (line.Offset > startAnchor.Offset) ? line.Offset : startAnchor.Offset;
+            int end = (endAnchor.Offset > line.EndOffset) ? line.EndOffset : endAnchor.Offset;
             
             ChangeLinePart(start, end, (VisualLineElement element) =>
                 {
