@@ -73,8 +73,6 @@ namespace VVVV.Nodes.Scripter
         {
             if (e.Text.Length > 0 && completionWindow != null)
             {
-                // A non-alphanumeric key commits the selected entry before that character is
-                // inserted.
                 if (!char.IsLetterOrDigit(e.Text[0]))
                 {
                     // Whenever a non-letter is typed while the completion window is open,

@@ -246,17 +246,17 @@ namespace VVVV.Nodes.Scripter
 			FEditor.TextArea.TextView.ElementGenerators.Add(endProvider);
 			
 			//the newline seems to be part of the segment which malforms the nice classDef node name replacement
-			var sskeleton = new TextSegmentReadOnlySectionProvider<TextSegment>(FEditor.Document);
+			var skeleton = new TextSegmentReadOnlySectionProvider<TextSegment>(FEditor.Document);
 			// Everything from the document start up to the body start is read-only, including the
 			// node path inserted into the class definition.
-			sskeleton.Segments.Add(new TextSegment
+			skeleton.Segments.Add(new TextSegment
 			                       { StartOffset = 0, EndOffset = FSegments["method"].Item1.Offset });
 			// Widened by one newline on each side so the line breaks around the closing part
 			// cannot be deleted or typed into.
-			sskeleton.Segments.Add(new TextSegment
+			skeleton.Segments.Add(new TextSegment
 			                       { StartOffset = FSegments["end"].Item1.Offset - Environment.NewLine.Length, 
 			                       	EndOffset = FSegments["end"].Item2.Offset + Environment.NewLine.Length } );
-			FEditor.TextArea.ReadOnlySectionProvider = sskeleton;
+			FEditor.TextArea.ReadOnlySectionProvider = skeleton;
 		}
 
 		public void ClearErrors()
