@@ -111,17 +111,17 @@ namespace VVVV.Nodes.Scripter
         private IIOContainer CreateBinSizePin(IOAttribute pinAttribute)
         {
             IOAttribute attribute;
-            Type dataType;
+            Type streamType;
 
             if (pinAttribute is InputAttribute)
             {
                 attribute = new InputAttribute(pinAttribute.Name + " Bin Size");
-                dataType = typeof(IInStream<int>);
+                streamType = typeof(IInStream<int>);
             }
             else
             {
                 attribute = new OutputAttribute(pinAttribute.Name + " Bin Size");
-                dataType = typeof(IOutStream<int>);
+                streamType = typeof(IOutStream<int>);
             }
 
             // Bin size pins default to -1.
@@ -129,7 +129,7 @@ namespace VVVV.Nodes.Scripter
             // The bin size pin sits right after its data pin in the pin order.
             attribute.Order = pinAttribute.Order + 1;
 
-            return FIOFactory.CreateIOContainer(dataType, attribute, true);
+            return FIOFactory.CreateIOContainer(streamType, attribute, true);
         }
         
         public void Dispose()
